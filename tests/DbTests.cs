@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using Cynolix.DbPartitioning.Gui;
+using Cynolix.DbPartitioning.Stubs;
 using Xunit;
 
 // Db keeps static state (the shared connection string, the message buffer).
@@ -77,6 +78,27 @@ namespace Cynolix.DbPartitioning.Tests
         {
             Assert.Equal(true, Db.ExecuteScalar("SELECT @v::text IS NULL", "@v", null));
             Assert.Throws<IndexOutOfRangeException>(() => Db.ExecuteScalar("SELECT @v", "@v", 1, "@w"));
+        }
+
+        [Fact]
+        public void ExcuteNonQueryInforReturnsThatCallsPrintMessagesInOrder()
+        {
+            SqlServerStandIn server = new SqlServerStandIn(0);
+            server.Start();
+            Db.connectionString = "Data Source=127.0.0.1," + server.Port + ";User ID=sa;Password=stand-in";
+            try
+            {
+                string first = string.Join("\n", Db.ExcuteNonQueryInfor("PRINT 'first'; PRINT 'it''s second'"));
+                Assert.InRange(first.IndexOf("first"), 0, first.IndexOf("it's second"));
+                string second = string.Join("\n", Db.ExcuteNonQueryInfor("PRINT 'third'"));
+                Assert.Contains("third", second);
+                Assert.DoesNotContain("first", second);
+            }
+            finally
+            {
+                Db.connectionString = shared;
+                server.Stop();
+            }
         }
     }
 }
