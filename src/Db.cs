@@ -95,14 +95,18 @@ namespace Cynolix.DbPartitioning.Gui
         public static List<String> ExcuteNonQueryInfor(string sql, params object[] parms)
         {
             InfoMessages.Clear();
-            System.Data.SqlClient.SqlConnection con = new System.Data.SqlClient.SqlConnection(connectionString);
-            System.Data.SqlClient.SqlCommand command = new System.Data.SqlClient.SqlCommand(sql, con);
-            // The handler must be attached before the command runs, or messages raised during
-            // execution are lost.
-            con.InfoMessage += new System.Data.SqlClient.SqlInfoMessageEventHandler(OnInfoMessage);
-            con.Open();
-            command.ExecuteNonQuery();
-            con.Close();
+            using (System.Data.SqlClient.SqlConnection con = new System.Data.SqlClient.SqlConnection(connectionString))
+            {
+                using (System.Data.SqlClient.SqlCommand command = new System.Data.SqlClient.SqlCommand(sql, con))
+                {
+                    // The handler must be attached before the command runs, or messages raised during
+                    // execution are lost.
+                    con.InfoMessage += new System.Data.SqlClient.SqlInfoMessageEventHandler(OnInfoMessage);
+                    con.Open();
+                    command.ExecuteNonQuery();
+                    con.Close();
+                }
+            }
 
             // Copied into a new list so the caller's result is not changed by the next call
             // clearing the shared buffer.
